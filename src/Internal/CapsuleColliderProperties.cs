@@ -1,0 +1,48 @@
+using System;
+using UnityEngine;
+
+namespace MassProperties.Internal
+{
+    [Serializable]
+    class CapsuleColliderProperties : IColliderProperties
+    {
+        [SerializeField] private CapsuleCollider m_Collider;
+
+        public CapsuleColliderProperties(CapsuleCollider inCollider)
+        {
+            m_Collider = inCollider;
+        }
+
+        public void ComputeInertia(ref InertiaComputer ioComp, Transform inRigidbodyTransform, float inDensity)
+        {
+            var t = m_Collider.transform;
+            var center = m_Collider.center;
+            var rot = Quaternion.identity;
+            var radius = m_Collider.radius;
+            var height = m_Collider.height;
+            if (t != inRigidbodyTransform)
+            {
+                // When computing with a transform, compute a matrix
+                var m = inRigidbodyTransform.worldToLocalMatrix * t.localToWorldMatrix;
+                center = m.MultiplyPoint3x4(center);
+                rot = m.rotation;
+
+                // If scaling applies, take the X scale.
+                var s = m.lossyScale.x;
+                radius *= s;
+                height *= s;
+            }
+
+            // Apply values
+            ioComp.SetCapsule(m_Collider.direction, radius, height, center, rot);
+            ioComp.ScaleDensity(inDensity);
+        }
+
+        public float ComputeVolume()
+        {
+            // Like the inertia path, only the x scale is used here.
+            var s = m_Collider.transform.lossyScale.x;
+            return InertiaComputer.ComputeCapsuleVolume(m_Collider.radius * s, m_Collider.height * s);
+        }
+    }
+}
