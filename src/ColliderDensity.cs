@@ -71,10 +71,10 @@ namespace MassProperties
                     m_Properties = new CapsuleColliderProperties(c);
                     return;
                 case MeshCollider m:
-                    // The serialized mesh properties are reused when they already point at a
-                    // collider, so whatever they hold survives reloads; only a missing collider
-                    // reference triggers a rebuild.
-                    if (m_MeshProperties.Collider == null)
+                    // The serialized mesh properties are reused when they were built for this
+                    // collider, so whatever they hold survives reloads; properties built for another
+                    // collider, or for none, are rebuilt.
+                    if (m_MeshProperties.Collider != m)
                         m_MeshProperties = new MeshColliderProperties(m);
                     m_Properties = m_MeshProperties;
                     return;

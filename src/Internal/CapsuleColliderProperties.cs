@@ -19,7 +19,8 @@ namespace MassProperties.Internal
             var center = m_Collider.center;
             var rot = Quaternion.identity;
             var radius = m_Collider.radius;
-            var height = m_Collider.height;
+            // InertiaComputer takes the half length of the cylinder; height includes both half-spheres.
+            var halfLength = m_Collider.height * 0.5f - radius;
             if (t != inRigidbodyTransform)
             {
                 // When computing with a transform, compute a matrix
@@ -30,11 +31,11 @@ namespace MassProperties.Internal
                 // If scaling applies, take the X scale.
                 var s = m.lossyScale.x;
                 radius *= s;
-                height *= s;
+                halfLength *= s;
             }
 
             // Apply values
-            ioComp.SetCapsule(m_Collider.direction, radius, height, center, rot);
+            ioComp.SetCapsule(m_Collider.direction, radius, halfLength, center, rot);
             ioComp.ScaleDensity(inDensity);
         }
 
@@ -42,7 +43,7 @@ namespace MassProperties.Internal
         {
             // Like the inertia path, only the x scale is used here.
             var s = m_Collider.transform.lossyScale.x;
-            return InertiaComputer.ComputeCapsuleVolume(m_Collider.radius * s, m_Collider.height * s);
+            return InertiaComputer.ComputeCapsuleVolume(m_Collider.radius * s, (m_Collider.height * 0.5f - m_Collider.radius) * s);
         }
     }
 }
