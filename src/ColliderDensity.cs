@@ -118,12 +118,17 @@ namespace MassProperties
         [SerializeField, HideInInspector] Rigidbody m_Rigidbody = null;
 
         /// <summary>
+        /// Caches the rigidbody where OnValidate never runs, as for a component added at run time in a player.
+        /// </summary>
+        private void Awake() => m_Rigidbody = GetComponent<Rigidbody>();
+
+        /// <summary>
         /// Keep updated the rigidbody reference and refresh collider list.
         /// </summary>
         private void OnValidate()
         {
-            // The rigidbody reference is cached here so it stays usable later, even without a
-            // GetComponent call.
+            // The rigidbody reference is cached here, and on Awake, so it stays usable later, even
+            // without a GetComponent call.
             m_Rigidbody = GetComponent<Rigidbody>();
             // No need to refresh list if we don't serialize collider densities.
             if (m_Serialize)

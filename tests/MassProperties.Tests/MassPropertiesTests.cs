@@ -184,6 +184,11 @@ namespace MassProperties
             AssertVector(Vector3.zero, rigidbody.centerOfMass);
             AssertVector(Vector3.one, rigidbody.inertiaTensor);
             Assert.Equal(Quaternion.identity, rigidbody.inertiaTensorRotation);
+
+            // Added at run time in a player, where OnValidate never runs, the body still finds its Rigidbody.
+            var added = Body(out var addedBody);
+            addedBody.GetComponent<RigidbodyMass>().AddDensity(AddDensity(addedBody.AddComponent<BoxCollider>(), 2.0f));
+            Assert.Equal(2.0, added.mass, 4);
         }
 
         [Fact]
