@@ -127,8 +127,8 @@ namespace MassProperties
         /// </summary>
         private void OnValidate()
         {
-            // The rigidbody reference is cached here, and on Awake, so it stays usable later, even
-            // without a GetComponent call.
+            // The rigidbody reference is cached here so it stays usable later, even without a
+            // GetComponent call.
             m_Rigidbody = GetComponent<Rigidbody>();
             // No need to refresh list if we don't serialize collider densities.
             if (m_Serialize)
