@@ -103,21 +103,21 @@ namespace MassProperties.Internal
         public void Scale(Vector3 inScale)
         {
             // Let's do a variation on Set Box
-            var m = this.m_Inertia;
+            var m = m_Inertia;
             // The diagonal holds yy+zz, zz+xx and xx+yy. Half their sum minus each entry recovers
             // the second moments xx, yy and zz. For example, diagonal (5,4,3) gives 6-(5,4,3) =
             // (1,2,3).
-            var m7 = new Vector3(m.M11, m.M22, m.M33);
-            var mt = Vector3.Dot(m7, new Vector3(0.5f, 0.5f, 0.5f));
-            var m10 = new Vector3(mt, mt, mt) - m7;
+            var diagonal = new Vector3(m.M11, m.M22, m.M33);
+            var halfTrace = Vector3.Dot(diagonal, new Vector3(0.5f, 0.5f, 0.5f));
+            var secondMoments = new Vector3(halfTrace, halfTrace, halfTrace) - diagonal;
 
             // row/column 1 -> scale x, row/column 2 -> scale y, row/column 3 -> scale z
-            m10.Scale(inScale);
+            secondMoments.Scale(inScale);
             // Scaling twice multiplies each second moment by the square of its axis scale.
-            m10.Scale(inScale);
-            var r1r1 = m10.y + m10.z; // yy + zz
-            var r2r2 = m10.z + m10.x; // zz + xx
-            var r3r3 = m10.x + m10.y; // xx + yy
+            secondMoments.Scale(inScale);
+            var r1r1 = secondMoments.y + secondMoments.z; // yy + zz
+            var r2r2 = secondMoments.z + secondMoments.x; // zz + xx
+            var r3r3 = secondMoments.x + secondMoments.y; // xx + yy
             var r1r2 = m.M21 * inScale.x * inScale.y; // xy
             var r1r3 = m.M31 * inScale.x * inScale.z; // xz
             var r2r3 = m.M32 * inScale.y * inScale.z; // yz
@@ -135,19 +135,19 @@ namespace MassProperties.Internal
         /// </summary>
         public void Scale(float inScale)
         {
-            var m = this.m_Inertia;
-            var m7 = new Vector3(m.M11, m.M22, m.M33);
-            var mt = Vector3.Dot(m7, new Vector3(0.5f, 0.5f, 0.5f));
-            var m10 = new Vector3(mt, mt, mt) - m7;
+            var m = m_Inertia;
+            var diagonal = new Vector3(m.M11, m.M22, m.M33);
+            var halfTrace = Vector3.Dot(diagonal, new Vector3(0.5f, 0.5f, 0.5f));
+            var secondMoments = new Vector3(halfTrace, halfTrace, halfTrace) - diagonal;
 
             // row/column 1 -> scale x, row/column 2 -> scale y, row/column 3 -> scale z
             var scaleSqr = inScale * inScale;
             // With a uniform scale s the moments grow by s² from distance and s³ from volume, s⁵
             // in total.
-            var m13 = m10 * scaleSqr;
-            var r1r1 = m13.y + m13.z; // yy + zz
-            var r2r2 = m13.z + m13.x; // zz + xx
-            var r3r3 = m13.x + m13.y; // xx + yy
+            var scaledMoments = secondMoments * scaleSqr;
+            var r1r1 = scaledMoments.y + scaledMoments.z; // yy + zz
+            var r2r2 = scaledMoments.z + scaledMoments.x; // zz + xx
+            var r3r3 = scaledMoments.x + scaledMoments.y; // xx + yy
             var r1r2 = m.M21 * scaleSqr; // xy
             var r1r3 = m.M31 * scaleSqr; // xz
             var r2r3 = m.M32 * scaleSqr; // yz
