@@ -289,9 +289,9 @@ namespace MassProperties.Internal
             // gives the real volume. Extents of (1,1,1) give volume 8.
             var volume = ComputeBoxVolume(inExtents) * 8.0f;
             // This is mass over 3, the box formula m(b²+c²)/3 written with half extents.
-            var massInv = (1.0f / 3.0f) * volume;
+            var massThird = (1.0f / 3.0f) * volume;
             var eSqr = new Vector3(inExtents.x * inExtents.x, inExtents.y * inExtents.y, inExtents.z * inExtents.z);
-            SetDiagonal(volume, new Vector3((eSqr.y + eSqr.z) * massInv, (eSqr.z + eSqr.x) * massInv, (eSqr.x + eSqr.y) * massInv));
+            SetDiagonal(volume, new Vector3((eSqr.y + eSqr.z) * massThird, (eSqr.z + eSqr.x) * massThird, (eSqr.x + eSqr.y) * massThird));
         }
 
         /// <summary>
@@ -352,21 +352,21 @@ namespace MassProperties.Internal
         public void SetCapsule(int dir, float r, float l)
         {
             var vol = ComputeCapsuleVolume(r, l);
-            var rSqr = Mathf.PI * r * r;
+            var piRSqr = Mathf.PI * r * r;
             // This is the moment about the capsule's own axis, applied at the index given by dir,
             // which follows Unity's 0=x, 1=y, 2=z convention.
-            var rSqrLFactor = rSqr * (r * r * r * 8f / 15f + l * r * r);
-            var massInv = rSqr * (r * r * r * 8f / 15f + l * r * r * 1.5f + l * l * r * 4f / 3f + l * l * l * 2f / 3f);
+            var axialMoment = piRSqr * (r * r * r * 8f / 15f + l * r * r);
+            var transverseMoment = piRSqr * (r * r * r * 8f / 15f + l * r * r * 1.5f + l * l * r * 4f / 3f + l * l * l * 2f / 3f);
             switch (dir)
             {
                 case 0:
-                    SetDiagonal(vol, new Vector3(rSqrLFactor, massInv, massInv));
+                    SetDiagonal(vol, new Vector3(axialMoment, transverseMoment, transverseMoment));
                     break;
                 case 1:
-                    SetDiagonal(vol, new Vector3(massInv, rSqrLFactor, massInv));
+                    SetDiagonal(vol, new Vector3(transverseMoment, axialMoment, transverseMoment));
                     break;
                 default:
-                    SetDiagonal(vol, new Vector3(massInv, massInv, rSqrLFactor));
+                    SetDiagonal(vol, new Vector3(transverseMoment, transverseMoment, axialMoment));
                     break;
             }
         }
@@ -383,11 +383,11 @@ namespace MassProperties.Internal
         /// <summary>
         /// Computes capsule volume.
         /// </summary>
-        public static float ComputeCapsuleVolume(float r, float l) => ComputeSphereVolume(r) + ComputeCylinderRatio(r, l);
+        public static float ComputeCapsuleVolume(float r, float l) => ComputeSphereVolume(r) + ComputeCylinderVolume(r, l);
 
         /// <summary>
         /// Volume of the cylindrical part of a capsule of radius r and half length l.
         /// </summary>
-        private static float ComputeCylinderRatio(float r, float l) => Mathf.PI * r * r * (2.0f * l);
+        private static float ComputeCylinderVolume(float r, float l) => Mathf.PI * r * r * (2.0f * l);
     }
 }
