@@ -57,12 +57,11 @@ namespace MassProperties.Internal
                 return;
 
             // Skew matrix of vector
-            Matrix3x3 com, next_com;
             var last = m_COM;
             // The skew matrix of the COM is squared below. Since -[c]x[c]x = |c|²I - c cᵀ, the
             // difference of squared skews shifts the parallel axis term from the old COM to the
             // new one.
-            com = new Matrix3x3(0.0f, -last.z, last.y, last.z, 0.0f, -last.x, -last.y, last.x, 0.0f);
+            var com = new Matrix3x3(0.0f, -last.z, last.y, last.z, 0.0f, -last.x, -last.y, last.x, 0.0f);
 
             // Skew matrix of next COM
             var next = last + inTranslation;
@@ -77,13 +76,13 @@ namespace MassProperties.Internal
             }
             else
             {
-                next_com = new Matrix3x3(0.0f, -next.z, next.y, next.z, 0.0f, -next.x, -next.y, next.x, 0.0f);
-                m_Inertia += (com * com - next_com * next_com) * m_Mass;
+                var nextCom = new Matrix3x3(0.0f, -next.z, next.y, next.z, 0.0f, -next.x, -next.y, next.x, 0.0f);
+                m_Inertia += (com * com - nextCom * nextCom) * m_Mass;
             }
 
             // This assumes the tensor is taken about the origin with the COM offset included,
             // which is the state Set and SetDiagonal leave it in.
-            m_COM = last + inTranslation;
+            m_COM = next;
         }
 
         /// <summary>
@@ -182,17 +181,15 @@ namespace MassProperties.Internal
         /// <summary>
         /// Adds another computer to this one.
         /// </summary>
-        public void Add(in InertiaComputer it)
+        public void Add(in InertiaComputer inOther)
         {
-            var totalMass = m_Mass + it.m_Mass;
-            var mycom = m_COM;
-            var itcom = it.m_COM;
+            var totalMass = m_Mass + inOther.m_Mass;
             // If the total mass is zero, for example when two zero-density shapes are added, this
             // divides by zero and the COM becomes NaN.
-            mycom = (mycom * m_Mass + itcom * it.m_Mass) / totalMass;
+            var com = (m_COM * m_Mass + inOther.m_COM * inOther.m_Mass) / totalMass;
             m_Mass = totalMass;
-            m_Inertia = Matrix3x3.Add(m_Inertia, it.m_Inertia);
-            m_COM = mycom;
+            m_Inertia = Matrix3x3.Add(m_Inertia, inOther.m_Inertia);
+            m_COM = com;
         }
 
         /// <summary>
