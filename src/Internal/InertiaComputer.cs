@@ -229,15 +229,15 @@ namespace MassProperties.Internal
             // rotation, not incrementally, so rounding error does not pile up.
             for (int i = 0; i < 24; ++i)
             {
-                var rotationforCurrentQuat = Matrix3x3.CreateFromQuaternion(q);
-                S = Matrix3x3.Transpose(rotationforCurrentQuat) * m * rotationforCurrentQuat;
+                var rotation = Matrix3x3.CreateFromQuaternion(q);
+                S = Matrix3x3.Transpose(rotation) * m * rotation;
 
                 // Partial pivot chases biggest to the diagonal term.
-                float a01 = Mathf.Abs(S.M32);
+                float a12 = Mathf.Abs(S.M32);
                 float a02 = Mathf.Abs(S.M31);
-                float a12 = Mathf.Abs(S.M21);
+                float a01 = Mathf.Abs(S.M21);
                 // Pick the biggest of the off-diagonal terms.
-                int p = a01 > a02 && a01 > a12 ? 0 : a02 > a12 ? 1 : 2;
+                int p = a12 > a02 && a12 > a01 ? 0 : a02 > a01 ? 1 : 2;
                 int q1 = (p + 1) % 3, q2 = (q1 + 1) % 3;
                 // The loop stops once the pivot is zero or negligible compared with the diagonal
                 // gap.
