@@ -224,7 +224,7 @@ namespace MassProperties
             // Calculate mass, center of mass and inertia tensor.
             baseComputer.ComputeMassAndDiagInertia(out var inertiaTensor, out var inertiaRotation, out var mass, out var center);
 
-            // Assing base inertia.
+            // Assign base inertia.
             m_Rigidbody.mass = mass;
             // The center is read before ComputeMassAndDiagInertia recentres the tensor, so it
             // stays in rigidbody local space.
